@@ -24,7 +24,7 @@ namespace De.Zenmenia.Socket
 			this.startZeit = System.DateTime.Now;
 		}
 		public LaPoSocketClient()
-			: this(new TcpClient("172.16.4.1", 5000))
+			: this(LaPoHost.Connect())
 		{
 		}
 

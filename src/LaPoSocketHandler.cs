@@ -52,7 +52,7 @@ namespace De.Zenmenia.Socket
 		}
 
 		public LaPoSocketHandler(string sessionID)
-			: this(new TcpClient("172.16.4.1", 5000))
+			: this(LaPoHost.Connect())
 		{
 			this.zenmeniaPortalSessionID = sessionID;
 		}

@@ -27,7 +27,7 @@ namespace De.Zenmenia.Socket
 
 		public string PreLogin(string userName, string pw)
 		{
-			this.tcpClient = new TcpClient("172.16.4.1", 5000);
+			this.tcpClient = LaPoHost.Connect();
 			this.inOut = this.tcpClient.GetStream();
 			this.ReadLine();
 			if (userName != null && !userName.Equals(""))

@@ -29,7 +29,7 @@ namespace De.Zenmenia.Socket
         /// Handshake order: read the greeting, send the program name, then read the reply; a reply
         /// starting with "FE" carries an error text and leaves HandlerIstOk false.
         /// </summary>
-        public LaPoSocketSpecializedHandler(String programm, List<LaPoSocketField> feldListe,bool felderSenden,String sessionID,String? productVersion = null) : base(new System.Net.Sockets.TcpClient("172.16.4.1", 5000))
+        public LaPoSocketSpecializedHandler(String programm, List<LaPoSocketField> feldListe,bool felderSenden,String sessionID,String? productVersion = null) : base(LaPoHost.Connect())
         {
 
             this.feldListe = feldListe;

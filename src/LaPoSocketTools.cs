@@ -24,9 +24,8 @@ namespace De.Zenmenia.Socket
             kontaktZuServer = null;
 
             List<IPEndPoint> serveradressen = new List<IPEndPoint>();
-            serveradressen.Add(new IPEndPoint(new IPAddress(new byte[] { 172, 16, 1, 174 }), 5000));
-            serveradressen.Add(new IPEndPoint(new IPAddress(new byte[] { 172, 16, 21, 8 }), 5000));
-            serveradressen.Add(new IPEndPoint(new IPAddress(new byte[] { 172, 16, 1, 29 }), 5000));
+            foreach (string server in LaPoHost.Servers)
+                serveradressen.Add(new IPEndPoint(IPAddress.Parse(server), LaPoHost.Port));
 
             foreach (IPEndPoint ipEndPoint in serveradressen)
             {
