@@ -1,12 +1,57 @@
 using De.Zenmenia.Socket;
+using De.Zenmenia.Socket.Tools;
 
-public class LoginTests
+public class LoginTests : StandInTest
 {
     [Fact]
-    public void Smoke()
+    public void LoginGivesSessionCompaniesAndWindowsLogin()
     {
-        Assert.True(StandIn.Port > 0);
+        CredentialSingelton.GetInstance().ResetSessionIDs();
         string id = new LaPoSocketClient().getSessionID();
-        Assert.StartsWith("S", id);
+
+        LoginInfo info = CredentialSingelton.GetInstance().LoginInfo;
+        Assert.Equal(info.SessionId, id);
+        Assert.True(info.LoginOK);
+        Assert.Equal(new[] { "007 Zenmenia Nord", "001 Zenmenia Zentrale" }, info.Firmen.Select(f => f.ToString()));
+        Assert.Equal(7, info.StandardFirmenNr());
+        Assert.True(info.StandardFirma().StandardFirma);
+        Assert.Equal("ROOT", info.WindowsLoginName);
+    }
+
+    [Fact]
+    public void SessionIsCachedPerAddressAndLogin()
+    {
+        CredentialSingelton credentials = CredentialSingelton.GetInstance();
+        string first = credentials.GetSessionID("127.0.0.2", "meier");
+
+        Assert.Equal(first, credentials.GetSessionID("127.0.0.2", "MEIER"));
+        Assert.NotEqual(first, credentials.GetSessionID("127.0.0.3", "meier"));
+    }
+
+    [Fact]
+    public void PreLoginChecksThePassword()
+    {
+        LaPoSocketLoginHandler login = new();
+        Assert.StartsWith("OK", login.PreLogin("meier", "sommer24"));
+        LoginInfo info = login.Login("meier");
+        Assert.True(info.LoginOK);
+        Assert.Equal("HMEIER", info.WindowsLoginName);
+
+        Assert.StartsWith("FE", new LaPoSocketLoginHandler().PreLogin("meier", "winter24"));
+    }
+
+    [Fact]
+    public void ByeByeEndsTheSessionOnTheHost()
+    {
+        CredentialSingelton credentials = CredentialSingelton.GetInstance();
+        credentials.ResetSessionIDs();
+        string id = new LaPoSocketClient().getSessionID();
+        Assert.True(credentials.CheckWarrant(id, "SCANNER"));
+
+        new LaPoSocketClient().sendByeBye();
+        credentials.ClearCredentials();
+
+        Assert.False(credentials.CheckWarrant(id, "SCANNER"));
+        credentials.ResetSessionIDs();
     }
 }

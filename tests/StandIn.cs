@@ -3,19 +3,22 @@ using De.Zenmenia.Socket;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Starts the host stand-in once on a free loopback port and points the library's setting at it.
+/// Base of the tests that talk to the host: starts the host stand-in once on a free loopback port
+/// and points the library's setting at it.
 /// </summary>
-public static class StandIn
+public abstract class StandInTest
 {
-    static readonly HostStandIn.Host host = Start();
+    static HostStandIn.Host host;
 
-    static HostStandIn.Host Start()
+    protected StandInTest()
     {
-        var started = new HostStandIn.Host(0, AppDomain.CurrentDomain.BaseDirectory);
-        LaPoHost.Address = "127.0.0.1";
-        LaPoHost.Port = started.Port;
-        return started;
+        if (host == null)
+        {
+            host = new HostStandIn.Host(0, AppDomain.CurrentDomain.BaseDirectory);
+            LaPoHost.Address = "127.0.0.1";
+            LaPoHost.Port = host.Port;
+        }
     }
 
-    public static int Port { get { return host.Port; } }
+    protected static int Port { get { return host.Port; } }
 }
