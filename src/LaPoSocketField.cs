@@ -92,7 +92,7 @@ namespace De.Zenmenia.Socket
 		void extractField(string line)
 		{
 			line = line.PadRight(23);
-			this.name = line.Substring(2, 8).Trim();
+			this.name = line.Substring(2, 10).Trim();
 			this.description = line.Substring(23).Trim();
 			start = Convert.ToInt32(line.Substring(13, 5));
 			length = Convert.ToInt32(line.Substring(18, 4));
