@@ -1,5 +1,5 @@
 // Logs in to the host named by LAPO_HOST and LAPO_PORT as the current user, checks permissions, draws
-// ID numbers, and logs off again.
+// ID numbers, runs a batch program with a record layout, and logs off again.
 using De.Zenmenia.Socket;
 using De.Zenmenia.Socket.Tools;
 
@@ -17,6 +17,18 @@ Console.WriteLine("Permission KASSIER: " + credentials.CheckWarrant(sessionId, "
 AS400IDFactory ids = AS400IDFactory.GetInstance();
 Console.WriteLine("IDs: " + string.Join(", ", ids.GetID(AS400IDFactoryKonstanten.KEY_TEST, 3)));
 Console.WriteLine("Next ID: " + ids.GetID(AS400IDFactoryKonstanten.KEY_TEST));
+
+using (LaPoConnector auftrag = new("T500", sessionId))
+{
+    auftrag.Clear("A1");
+    auftrag.SetString("POTEXT", "Schrauben M8");
+    auftrag.SetDecimal("POBETR", -12.35m);
+    auftrag.SetDate("PODATU", new DateTime(2026, 12, 13));
+    auftrag.WriteSatz();
+    auftrag.ReadLine();
+    Console.WriteLine("Read back: " + auftrag.GetString("POTEXT") + ", " + auftrag.GetDecimal("POBETR") + ", "
+        + auftrag.GetDate("PODATU").ToString("dd.MM.yyyy") + ", " + auftrag.GetString("POZEIT"));
+}
 
 new LaPoSocketClient().sendByeBye();
 Console.WriteLine("Logged off.");

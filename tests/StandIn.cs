@@ -1,10 +1,11 @@
 using De.Zenmenia.Socket;
+using System.Globalization;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// Base of the tests that talk to the host: starts the host stand-in once on a free loopback port
-/// and points the library's setting at it.
+/// and points the library's setting at it; numbers are written and read in the invariant culture.
 /// </summary>
 public abstract class StandInTest
 {
@@ -12,6 +13,7 @@ public abstract class StandInTest
 
     protected StandInTest()
     {
+        Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
         if (host == null)
         {
             host = new HostStandIn.Host(0, AppDomain.CurrentDomain.BaseDirectory);
