@@ -65,7 +65,8 @@ public class ConnectorTests : StandInTest
     public void FehlerTextForAnFEAnswerAndAnUnknownRecordType()
     {
         using LaPoConnector c = new("T500", "S-TEST");
-        c.WriteLine("ZZ1234");
+        c.Clear("ZZ");
+        c.WriteSatz();
         Assert.Equal("FE", c.ReadLine());
         Assert.Equal("Satzart ZZ ist nicht vereinbart", c.FehlerText);
 

@@ -57,6 +57,8 @@ public class SpecializedHandlerTests : StandInTest
 
         LaPoPreviewContainer gelesen = h.ToPreviewContainer(echo);
         Assert.Equal(new[] { "Muttern   ", "-12.30", "13.12.2026", "08:15:00" }, gelesen.felder);
+        gelesen = h.ToPreviewContainer("B1Muttern          01.01.0001");
+        Assert.Equal(new[] { "Muttern   ", "0", "", "" }, gelesen.felder);
 
         Exception e = Assert.Throws<Exception>(() => h.WriteLineA(Satz("Muttern", "123456.78"), Felder()));
         Assert.Equal("Feldüberlauf BEBETR Wert 123456.78", e.Message);
