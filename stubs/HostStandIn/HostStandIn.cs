@@ -138,14 +138,15 @@ namespace HostStandIn
             }
             else if (first.StartsWith("*RESUME"))
             {
+                string token = first.Substring(7);
                 HashSet<string> types;
                 lock (this)
                 {
-                    if (paused.TryGetValue(first.Substring(7), out types))
-                        paused.Remove(first.Substring(7));
+                    if (paused.TryGetValue(token, out types))
+                        paused.Remove(token);
                 }
                 if (types == null)
-                    writer.WriteLine("FEUnbekannte Wiederaufnahme " + first.Substring(7));
+                    writer.WriteLine("FEUnbekannte Wiederaufnahme " + token);
                 else
                 {
                     writer.WriteLine("OK");
@@ -160,11 +161,12 @@ namespace HostStandIn
                 {
                     if (line.StartsWith("00"))
                     {
+                        string session = line.Substring(2).Trim();
                         lock (this)
                         {
-                            sessions.TryGetValue(line.Substring(2).Trim(), out user);
+                            sessions.TryGetValue(session, out user);
                             if (first == "T004")
-                                sessions.Remove(line.Substring(2).Trim());
+                                sessions.Remove(session);
                         }
                     }
                     else if (first == "T001" && line.StartsWith("80"))
