@@ -4,13 +4,13 @@ using De.Zenmenia.Socket;
 using De.Zenmenia.Socket.Tools;
 
 string sessionId = new LaPoSocketClient().getSessionID();
-LoginInfo info = CredentialSingelton.GetInstance().LoginInfo;
+CredentialSingelton credentials = CredentialSingelton.GetInstance();
+LoginInfo info = credentials.LoginInfo;
 Console.WriteLine("Session: " + sessionId);
 Console.WriteLine("AS/400 user: " + info.UserName + ", Windows user: " + info.WindowsLoginName);
 foreach (Firma firma in info.Firmen)
     Console.WriteLine("Company: " + firma + (firma.StandardFirma ? " (standard)" : ""));
 
-CredentialSingelton credentials = CredentialSingelton.GetInstance();
 Console.WriteLine("Permission SCANNER: " + credentials.CheckWarrant(sessionId, "SCANNER"));
 Console.WriteLine("Permission KASSIER: " + credentials.CheckWarrant(sessionId, "KASSIER"));
 

@@ -72,11 +72,6 @@ namespace HostStandIn
 
         public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
-        public void Stop()
-        {
-            listener.Stop();
-        }
-
         static IEnumerable<string> Data(string file)
         {
             return File.ReadAllLines(file).Where(l => l.Trim() != "" && !l.StartsWith("#"));
