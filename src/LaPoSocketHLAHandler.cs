@@ -25,7 +25,9 @@ namespace De.Zenmenia.Socket
 				while (buffer.IndexOf('|') == -1)
 				{
 					num = inOut.Read(readBuffer, 0, 1026);
-					buffer = buffer + Encoding.GetString(readBuffer).Substring(0, num);
+					if (num == 0)
+						throw new IO.EndOfStreamException();
+					buffer = buffer + Encoding.GetString(readBuffer, 0, num);
 				}
 				har = buffer.Substring(0, buffer.IndexOf('|'));
 				buffer = buffer.Substring(har.Length + 1);

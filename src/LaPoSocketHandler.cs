@@ -69,6 +69,7 @@ namespace De.Zenmenia.Socket
 			{
 				if (disposing)
 				{
+					this.ActivateProtocol = false;
 					this.Close();
 				}
 				disposed = true;
@@ -89,7 +90,7 @@ namespace De.Zenmenia.Socket
 					num = inOut.Read(readBuffer, 0, 4096);
 					buffer += encoding.GetString(readBuffer, 0, num);
 				}
-				if (buffer.IndexOf(crlf) > 0)
+				if (buffer.IndexOf(crlf) >= 0)
 				{
 					har = buffer.Substring(0, buffer.IndexOf(crlf));
 					buffer = buffer.Substring(har.Length + 2);
@@ -115,17 +116,11 @@ namespace De.Zenmenia.Socket
 		{
 			text = text.Trim() + crlf;
 			byte[] b = encoding.GetBytes(text);
-			try
+			if (this.activateProtocol)
 			{
-				if (this.activateProtocol)
-				{
-					logWriter.Write("->" + text);
-				}
-				inOut.Write(b, 0, b.Length);
+				logWriter.Write("->" + text);
 			}
-			catch (Exception)
-			{
-			}
+			inOut.Write(b, 0, b.Length);
 		}
 
 		/// <summary>
@@ -279,11 +274,12 @@ namespace De.Zenmenia.Socket
 
 		public void Close()
 		{
-			if (this.tcpClient != null && (this.tcpClient.Connected))
+			if (this.tcpClient != null)
 			{
 				try
 				{
-					this.tcpClient.Client.Shutdown(SocketShutdown.Both);
+					if (this.tcpClient.Connected)
+						this.tcpClient.Client.Shutdown(SocketShutdown.Both);
 				}
 				finally
 				{

@@ -158,7 +158,9 @@ namespace De.Zenmenia.Socket
 				while (buffer.IndexOf(crlf) == -1)
 				{
 					num = inOut.Read(readBuffer, 0, 1026);
-					buffer = buffer + encoding.GetString(readBuffer).Substring(0, num);
+					if (num == 0)
+						throw new IO.EndOfStreamException();
+					buffer = buffer + encoding.GetString(readBuffer, 0, num);
 				}
 
 				har = buffer.Substring(0, buffer.IndexOf(crlf));
@@ -180,13 +182,7 @@ namespace De.Zenmenia.Socket
 		{
 			text = text.Trim() + crlf;
 			byte[] b = encoding.GetBytes(text);
-			try
-			{
-				inOut.Write(b, 0, b.Length);
-			}
-			catch (Exception)
-			{
-			}
+			inOut.Write(b, 0, b.Length);
 		}
 
 		public string Language

@@ -88,6 +88,7 @@ namespace De.Zenmenia.Socket
 
             else
             {
+                this.Close();
                 throw new Exception("Keine Antwort von AS400!");
             }
 
@@ -197,9 +198,9 @@ namespace De.Zenmenia.Socket
                 if(field.Type == "S" || field.Type=="P")
                 {
                     // Scales to an integer by the internal decimal places, rounding half away from
-                    // zero; "12.345" with 2 places gives 1235. Non-numeric text throws in
-                    // Convert.ToDecimal.
-                    double aktFeld = (double) Math.Round(Convert.ToDecimal(feld) * (decimal)Math.Pow(10, field.InternalDecimalPlaces), 0, MidpointRounding.AwayFromZero);
+                    // zero; "12.345" with 2 places gives 1235. An empty value counts as 0, other
+                    // non-numeric text throws in Convert.ToDecimal.
+                    double aktFeld = (double) Math.Round(Convert.ToDecimal(feld.Trim() == "" ? "0" : feld) * (decimal)Math.Pow(10, field.InternalDecimalPlaces), 0, MidpointRounding.AwayFromZero);
                     string aktFeldAlsString;
                     //das negetive backchecken
                     if (aktFeld < 0)
@@ -320,12 +321,16 @@ namespace De.Zenmenia.Socket
         /// </summary>
         public void closeConnection()
         {
-            if (this.TcpClient.Connected)
+            try
             {
-                this.WriteLine("99");
-
+                if (this.TcpClient.Connected)
+                {
+                    this.WriteLine("99");
+                }
+            }
+            finally
+            {
                 this.Close();
-
             }
         }
 

@@ -1,5 +1,7 @@
 using De.Zenmenia.Socket;
 using De.Zenmenia.Socket.Tools;
+using System.Net;
+using System.Net.Sockets;
 
 public class LoginTests : StandInTest
 {
@@ -29,7 +31,7 @@ public class LoginTests : StandInTest
     }
 
     [Fact]
-    public void PreLoginChecksThePassword()
+    public async Task PreLoginChecksThePassword()
     {
         LaPoSocketLoginHandler login = new();
         Assert.StartsWith("OK", login.PreLogin("meier", "sommer24"));
@@ -38,6 +40,25 @@ public class LoginTests : StandInTest
         Assert.Equal("HMEIER", info.WindowsLoginName);
 
         Assert.StartsWith("FE", new LaPoSocketLoginHandler().PreLogin("meier", "winter24"));
+
+        // A host that closes before it ends its line gives FE.
+        TcpListener peer = new(IPAddress.Loopback, 0);
+        peer.Start();
+        LaPoHost.Port = ((IPEndPoint)peer.LocalEndpoint).Port;
+        try
+        {
+            Task<string> status = Task.Run(() => new LaPoSocketLoginHandler().PreLogin());
+            using TcpClient host = peer.AcceptTcpClient();
+            host.GetStream().Write(new byte[] { (byte)'O', (byte)'K' }, 0, 2);
+            host.Client.Shutdown(SocketShutdown.Send);
+            Assert.Same(status, await Task.WhenAny(status, Task.Delay(5000)));
+            Assert.Equal("FE", await status);
+        }
+        finally
+        {
+            peer.Stop();
+            LaPoHost.Port = Port;
+        }
     }
 
     [Fact]

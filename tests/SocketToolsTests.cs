@@ -33,19 +33,45 @@ public class SocketToolsTests : StandInTest
         }
     }
 
-    [Fact]
-    public void HlaHandlerReadsAnswersEndedByBars()
+    /// <summary>
+    /// Connects a client to a peer on loopback that sends the given text.
+    /// </summary>
+    static TcpClient Verbinden(string text, out TcpClient other)
     {
         TcpListener peer = new(IPAddress.Loopback, 0);
         peer.Start();
         TcpClient client = new("127.0.0.1", ((IPEndPoint)peer.LocalEndpoint).Port);
-        using TcpClient other = peer.AcceptTcpClient();
+        other = peer.AcceptTcpClient();
         peer.Stop();
-        byte[] answers = Encoding.GetEncoding(1252).GetBytes("OK|Grüße|FE Fehler|");
+        byte[] answers = Encoding.GetEncoding(1252).GetBytes(text);
         other.GetStream().Write(answers, 0, answers.Length);
+        return client;
+    }
 
-        using LaPoSocketHLAHandler hla = new(client);
+    [Fact]
+    public async Task HlaHandlerReadsAnswersEndedByBars()
+    {
+        using LaPoSocketHLAHandler hla = new(Verbinden("OK|Grüße|FE Fehler|Rest", out TcpClient other));
         Assert.Equal(new[] { "OK", "Grüße", "FE Fehler" }, new[] { hla.ReadLine(), hla.ReadLine(), hla.ReadLine() });
+
+        // The peer closes before the next bar.
+        other.Close();
+        Task<string> nachEnde = Task.Run(hla.ReadLine);
+        Assert.Same(nachEnde, await Task.WhenAny(nachEnde, Task.Delay(5000)));
+        Assert.Equal("FE", await nachEnde);
+    }
+
+    [Fact]
+    public void HandlerReadsEmptyLinesAndReportsAFailedWrite()
+    {
+        using LaPoSocketHandler h = new(Verbinden("\r\nOK\r\n", out TcpClient other));
+        Assert.Equal(new[] { "", "OK" }, new[] { h.ReadLine(), h.ReadLine() });
+
+        // The peer drops the connection; the read sees that, and the next write fails.
+        other.Client.LingerState = new LingerOption(true, 0);
+        other.Close();
+        h.ReadLine();
+        Assert.Throws<IOException>(() => h.WriteLine("99"));
     }
 
     [Fact]
