@@ -58,26 +58,33 @@ namespace De.Zenmenia.Socket
             lock (padlock1)
             {
                 LaPoSocketSpecializedHandler h = new("T820", felderEmpfangen);
-                LaPoPreviewContainer pc = new();
-                pc.AddNextField(key);
-                pc.AddNextField(anzahlNummern);
-
-                h.WriteLineA(pc, felderSenden);
-
-                string returned = h.ReadLine();
-                // A reply shorter than two characters throws here.
-                string satzart = returned.Substring(0, 2);
-                while (satzart == "11")
+                try
                 {
-                    pc = h.ToPreviewContainer(returned);
-                    id.Add(pc.GetIntField(0));
+                    LaPoPreviewContainer pc = new();
+                    pc.AddNextField(key);
+                    pc.AddNextField(anzahlNummern);
 
-                    returned = h.ReadLine();
-                    satzart = returned.Substring(0, 2);
+                    h.WriteLineA(pc, felderSenden);
+
+                    string returned = h.ReadLine();
+                    // A reply shorter than two characters throws here.
+                    string satzart = returned.Substring(0, 2);
+                    while (satzart == "11")
+                    {
+                        pc = h.ToPreviewContainer(returned);
+                        id.Add(pc.GetIntField(0));
+
+                        returned = h.ReadLine();
+                        satzart = returned.Substring(0, 2);
+                    }
+                    if (satzart == "FE")
+                    {
+                        throw new Exception(returned.Substring(17));
+                    }
                 }
-                if (satzart == "FE")
+                finally
                 {
-                    throw new Exception(returned.Substring(17));
+                    h.closeConnection();
                 }
             }
             return id;

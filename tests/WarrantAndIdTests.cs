@@ -1,4 +1,5 @@
 using De.Zenmenia.Socket;
+using System.Net.NetworkInformation;
 
 public class WarrantAndIdTests : StandInTest
 {
@@ -36,11 +37,19 @@ public class WarrantAndIdTests : StandInTest
     [Fact]
     public void GetIdCountsOnPerKey()
     {
+        int offen = OffeneVerbindungen();
         AS400IDFactory ids = AS400IDFactory.GetInstance();
         List<int> test = ids.GetID(AS400IDFactoryKonstanten.KEY_TEST, 3);
         Assert.Equal(new[] { test[0], test[0] + 1, test[0] + 2 }, test);
         Assert.Equal(new[] { 1, 2 }, ids.GetID("ZWEITER", 2));
         Assert.Equal(test[2] + 1, ids.GetID(AS400IDFactoryKonstanten.KEY_TEST));
+        Assert.True(OffeneVerbindungen() <= offen);
+    }
+
+    static int OffeneVerbindungen()
+    {
+        return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+            .Count(c => c.RemoteEndPoint.Port == Port && c.State == TcpState.Established);
     }
 
     [Fact]
