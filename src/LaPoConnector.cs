@@ -12,6 +12,7 @@ namespace De.Zenmenia.Socket
         LaPoSatzart aktHandler;
         string line;
         string resumeID;
+        Encoding encoding;
         LaPoSocketSpecializedHandler handler;
         Dictionary<string, LaPoSatzart> saHandler;
         public Dictionary<string, LaPoSatzartFeld> Felder { get { return aktHandler.Felder; } }
@@ -103,17 +104,25 @@ namespace De.Zenmenia.Socket
 
 
         /// <summary>
-        /// The finaliser closes the connection too, and after Pause handler is null, so Close must
-        /// not be called then without a pending resume.
+        /// The finaliser closes the connection too, unless Dispose did. An exception on the
+        /// finaliser thread would end the process, so none leaves it; handler is null when a
+        /// constructor failed.
         /// </summary>
         ~LaPoConnector()
         {
-            Close();
+            try
+            {
+                Close();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public void Dispose()
         {
             Close();
+            GC.SuppressFinalize(this);
         }
 
         public void Close()
@@ -377,6 +386,7 @@ namespace De.Zenmenia.Socket
             WriteLine("*PAUSE");
             ReadLine();
             resumeID = Line;
+            encoding = handler.Encoding;
             handler.closeConnection();
             handler = null;
         }
@@ -386,6 +396,7 @@ namespace De.Zenmenia.Socket
             if (resumeID != null)
             {
                 handler = new LaPoSocketSpecializedHandler("*RESUME" + resumeID, (List<LaPoSocketField>)null, false, null);
+                handler.Encoding = encoding;
                 resumeID = null;
             }
         }

@@ -108,6 +108,15 @@ public class ConnectorTests : StandInTest
     }
 
     [Fact]
+    public void AConnectorWhoseConstructorFailedIsFinalisedQuietly()
+    {
+        // The test host ignores exceptions on the finaliser thread, a program ends on them, so the
+        // finaliser is called here on a connector whose constructor did not get to set anything.
+        object halb = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(LaPoConnector));
+        typeof(LaPoConnector).GetMethod("Finalize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(halb, null);
+    }
+
+    [Fact]
     public void CloseAfterPauseResumesAndEnds()
     {
         LaPoConnector c = new("T500", "S-TEST");
