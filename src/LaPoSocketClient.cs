@@ -14,12 +14,14 @@ namespace De.Zenmenia.Socket
 		private string sessionID;
 		private string as400UserName;
 		private string windowsUserName;
+		private string ip;
 
 		public LaPoSocketClient(TcpClient client)
 		{
 			this.client = client;
+			// hier reicht nur die IP
 			string name = client.Client.RemoteEndPoint.ToString();
-			name = name.Substring(0, name.IndexOf(':'));
+			this.ip = name.Substring(0, name.IndexOf(':'));
 			this.client.NoDelay = true;
 			this.startZeit = System.DateTime.Now;
 		}
@@ -30,15 +32,13 @@ namespace De.Zenmenia.Socket
 
 		public void sendByeBye()
 		{
-			// hier reicht nur die IP
-			string anFrage = this.Client.Client.RemoteEndPoint.ToString();
-			string ip = anFrage.Substring(0, anFrage.IndexOf(':'));
 			string sessionID = CredentialSingelton.GetInstance().GetSessionIDIfExists(ip);
 			if (sessionID != null && !sessionID.Equals(""))
 			{
 				LaPoSocketSpecializedHandler handler = new LaPoSocketSpecializedHandler("T004", null, false, sessionID, null);
 				handler.closeConnection();
 			}
+			Client.Close();
 		}
 
 		public void ResetSessionIDs()
@@ -49,9 +49,6 @@ namespace De.Zenmenia.Socket
 
 		public string getSessionID(string login, string language)
 		{
-			// hier reicht nur die IP
-			string anFrage = this.Client.Client.RemoteEndPoint.ToString();
-			string ip = anFrage.Substring(0, anFrage.IndexOf(':'));
 			CredentialSingelton credentials = CredentialSingelton.GetInstance();
 			if (language != null && !language.Substring(0, 2).ToLower().Equals("de"))
 			{
