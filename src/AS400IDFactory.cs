@@ -15,8 +15,8 @@ namespace De.Zenmenia.Socket
         private List<LaPoSocketField> felderEmpfangen;
 
         private static AS400IDFactory me = null;
-        private static readonly object padlock0 = new object();
-        private static readonly object padlock1 = new object();
+        private static readonly object instancePadlock = new object();
+        private static readonly object hostPadlock = new object();
 
         //Singelton
         private AS400IDFactory()
@@ -26,9 +26,9 @@ namespace De.Zenmenia.Socket
         }
         public static AS400IDFactory GetInstance()
         {
-            // padlock0 guards only the instance reference; padlock1 separately serialises the host
-            // exchanges in GetID.
-            lock (padlock0)
+            // instancePadlock guards only the instance reference; hostPadlock separately serialises
+            // the host exchanges in GetID.
+            lock (instancePadlock)
             {
                 if (me == null)
                 {
@@ -41,9 +41,9 @@ namespace De.Zenmenia.Socket
         public int GetID(string key)
         {
             int id = 0;
-            // Re-entering padlock1 from the same thread is allowed because Monitor locks are
+            // Re-entering hostPadlock from the same thread is allowed because Monitor locks are
             // reentrant, so the nested call does not deadlock.
-            lock (padlock1) { id = GetID(key, 1)[0]; }
+            lock (hostPadlock) { id = GetID(key, 1)[0]; }
             return id;
         }
 
@@ -55,7 +55,7 @@ namespace De.Zenmenia.Socket
         public List<int> GetID(string key, int anzahlNummern)
         {
             List<int> id = [];
-            lock (padlock1)
+            lock (hostPadlock)
             {
                 LaPoSocketSpecializedHandler h = new("T820", felderEmpfangen);
                 try
@@ -92,7 +92,7 @@ namespace De.Zenmenia.Socket
 
         public void ManagedKill()
         {
-            lock (padlock0)
+            lock (instancePadlock)
             {
                 me = null;
             }
@@ -104,7 +104,7 @@ namespace De.Zenmenia.Socket
         /// </summary>
         public void ManagedReset(string userName)
         {
-            lock (padlock0)
+            lock (instancePadlock)
             {
                 me = new AS400IDFactory();
             }

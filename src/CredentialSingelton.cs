@@ -145,7 +145,7 @@ namespace De.Zenmenia.Socket
             credentials = new Dictionary<string, bool>();
             string sessionId = "";
             string user = null;
-            bool loginO_K = true;
+            bool loginOK = true;
 
             if (login == null)
                 login = System.Security.Principal.WindowsIdentity.GetCurrent().Name.ToUpper();
@@ -175,13 +175,13 @@ namespace De.Zenmenia.Socket
                 LaPoSocketLoginHandler h = new();
                 h.Language = Language;
 
-                if (loginO_K || login.Equals(""))
+                if (loginOK || login.Equals(""))
                 {
                     // The pre-login reply must start with OK; a reply shorter than two characters
                     // throws.
                     if (!h.PreLogin().Substring(0, 2).Equals("OK") || login.Equals(""))
                     {
-                        loginO_K = false;
+                        loginOK = false;
                     }
                     else
                     {
@@ -196,11 +196,11 @@ namespace De.Zenmenia.Socket
                         }
                         else
                         {
-                            loginO_K = false;
+                            loginOK = false;
                         }
                     }
 
-                    if (!loginO_K)
+                    if (!loginOK)
                     {
                         MessageBox.Show("Achtung Anmeldung nicht möglich!");
                     }
@@ -247,7 +247,7 @@ namespace De.Zenmenia.Socket
 
         private bool credentialsContainsKey(string key)
         {
-            bool satzart = false;
+            bool gefunden = false;
 
             if (berechtigungenLaden != null)
                 berechtigungenLaden.Join();
@@ -261,25 +261,25 @@ namespace De.Zenmenia.Socket
             // short form, and returns false if none is cached.
             if (credentials.ContainsKey(key))
             {
-                satzart = credentials[key];
+                gefunden = credentials[key];
             }
             else
             {
                 key = InterrimsÜbersetzungVon(key);
                 if (credentials.ContainsKey(key))
                 {
-                    satzart = credentials[key];
+                    gefunden = credentials[key];
                 }
                 else
                 {
                     key = ReverseInterrimsÜbersetzungVon(key);
                     if (credentials.ContainsKey(key))
                     {
-                        satzart = credentials[key];
+                        gefunden = credentials[key];
                     }
                 }
             }
-            return satzart;
+            return gefunden;
         }
 
         public string InterrimsÜbersetzungVon(string key)

@@ -81,37 +81,37 @@ namespace De.Zenmenia.Socket
 			{
 				case 'N':
 				case 'S':
-					double value5 = 0;
+					double number = 0;
 					s = value.Trim();
-					if (s != "" && !Double.TryParse(s, out value5))
+					if (s != "" && !Double.TryParse(s, out number))
 					{
 						Clear();
 						result = false;
 						Parent.FehlerText = "Das Feld ist nicht numerisch.";
 					}
-					else result = SetDouble(value5);
+					else result = SetDouble(number);
 					break;
 				case 'L':
-					DateTime value3 = DateTime.MinValue;
+					DateTime date = DateTime.MinValue;
 					s = value.Trim();
-					if (s != "" && !DateTime.TryParse(s, out value3))
+					if (s != "" && !DateTime.TryParse(s, out date))
 					{
 						Clear();
 						result = false;
 						Parent.FehlerText = "Das Feld ist kein gültiges Datum.";
 					}
-					else result = SetDate(value3);
+					else result = SetDate(date);
 					break;
 				case 'T':
-					DateTime value4 = DateTime.MinValue;
+					DateTime time = DateTime.MinValue;
 					s = value.Trim();
-					if (s != "" && !DateTime.TryParse(s, out value4))
+					if (s != "" && !DateTime.TryParse(s, out time))
 					{
 						Clear();
 						result = false;
 						Parent.FehlerText = "Das Feld ist keine gültige Uhrzeit.";
 					}
-					else result = SetTime(value4);
+					else result = SetTime(time);
 					break;
 				default:
 					s = value.TrimEnd();
@@ -134,12 +134,12 @@ namespace De.Zenmenia.Socket
 			// Math.Round(decimal,int,MidpointRounding) ist in .Net 1.1 nicht vorhanden,
 			// dient aber der Umgehung des "Banker's Rounding"
 			// (kaufmännisches Runden immer ab der 5, nicht nach gerade/ungerade)
-			double value2 = (double)Math.Round(Convert.ToDecimal(value) * (decimal)Math.Pow(10, NachKomma), // value * 10 ^ NachKomma,
+			double scaled = (double)Math.Round(Convert.ToDecimal(value) * (decimal)Math.Pow(10, NachKomma), // value * 10 ^ NachKomma,
 								0, MidpointRounding.AwayFromZero);
-			if (value2 < 0)
-				s = Parent.Handler.reverseNegativeCheck(value2);
+			if (scaled < 0)
+				s = Parent.Handler.reverseNegativeCheck(scaled);
 			else
-				s = value2.ToString();
+				s = scaled.ToString();
 
 			Inhalt = s;
 			if (s.Length > Length)
@@ -164,12 +164,12 @@ namespace De.Zenmenia.Socket
 			// Math.Round(decimal,int,MidpointRounding) ist in .Net 1.1 nicht vorhanden,
 			// dient aber der Umgehung des "Banker's Rounding"
 			// (kaufmännisches Runden immer ab der 5, nicht nach gerade/ungerade)
-			double value2 = (double)Math.Round(value * (decimal)Math.Pow(10, NachKomma), // value * 10 ^ NachKomma,
+			double scaled = (double)Math.Round(value * (decimal)Math.Pow(10, NachKomma), // value * 10 ^ NachKomma,
 								0, MidpointRounding.AwayFromZero);
-			if (value2 < 0)
-				s = Parent.Handler.reverseNegativeCheck(value2);
+			if (scaled < 0)
+				s = Parent.Handler.reverseNegativeCheck(scaled);
 			else
-				s = value2.ToString();
+				s = scaled.ToString();
 
 			Inhalt = s;
 			if (s.Length > Length)

@@ -17,7 +17,7 @@ namespace De.Zenmenia.Socket
 
 		public override string ReadLine()
 		{
-			string har = "";
+			string line = "";
 			try
 			{
 				byte[] readBuffer = new byte[1026];
@@ -29,14 +29,14 @@ namespace De.Zenmenia.Socket
 						throw new IO.EndOfStreamException();
 					buffer = buffer + Encoding.GetString(readBuffer, 0, num);
 				}
-				har = buffer.Substring(0, buffer.IndexOf('|'));
-				buffer = buffer.Substring(har.Length + 1);
+				line = buffer.Substring(0, buffer.IndexOf('|'));
+				buffer = buffer.Substring(line.Length + 1);
 			}
 			catch (Exception)
 			{
-				har = "FE";
+				line = "FE";
 			}
-			return har;
+			return line;
 		}
 	}
 }

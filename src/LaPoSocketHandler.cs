@@ -78,7 +78,7 @@ namespace De.Zenmenia.Socket
 
 		public virtual string ReadLine()
 		{
-			string har = "";
+			string line = "";
 			try
 			{
 				int num = 0;
@@ -92,19 +92,19 @@ namespace De.Zenmenia.Socket
 				}
 				if (buffer.IndexOf(crlf) >= 0)
 				{
-					har = buffer.Substring(0, buffer.IndexOf(crlf));
-					buffer = buffer.Substring(har.Length + 2);
+					line = buffer.Substring(0, buffer.IndexOf(crlf));
+					buffer = buffer.Substring(line.Length + 2);
 				}
 				if (this.activateProtocol)
 				{
-					logWriter.WriteLine("<-" + har);
+					logWriter.WriteLine("<-" + line);
 				}
 			}
 			catch (Exception)
 			{
-				har = "FE";
+				line = "FE";
 			}
-			return har;
+			return line;
 		}
 
 		/// <summary>

@@ -150,7 +150,7 @@ namespace De.Zenmenia.Socket
 
 		public string ReadLine()
 		{
-			string har = "";
+			string line = "";
 			try
 			{
 				byte[] readBuffer = new byte[1026];
@@ -163,14 +163,14 @@ namespace De.Zenmenia.Socket
 					buffer = buffer + encoding.GetString(readBuffer, 0, num);
 				}
 
-				har = buffer.Substring(0, buffer.IndexOf(crlf));
-				buffer = buffer.Substring(har.Length + 2);
+				line = buffer.Substring(0, buffer.IndexOf(crlf));
+				buffer = buffer.Substring(line.Length + 2);
 			}
 			catch (Exception)
 			{
-				har = "FE";
+				line = "FE";
 			}
-			return har;
+			return line;
 		}
 
 		/// <summary>
