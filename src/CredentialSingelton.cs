@@ -164,7 +164,6 @@ namespace De.Zenmenia.Socket
                 // the cache key still uses the full login.
                 if (login.IndexOf('\\') >= 0 && login.Length > 0)
                 {
-                    login.Substring(0, login.IndexOf('\\'));
                     user = login.Substring(login.IndexOf('\\') + 1);
                 }
                 else
@@ -238,7 +237,7 @@ namespace De.Zenmenia.Socket
                 System.Collections.IEnumerator IPenum = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName()).AddressList.GetEnumerator();
                 while (IPenum.MoveNext())
                 {
-                    if (((System.Net.IPAddress)IPenum.Current).ToString().Equals(ferneAdresse))
+                    if (IPenum.Current.ToString().Equals(ferneAdresse))
                         ownAdress = true;
                 }
             }
@@ -333,7 +332,7 @@ namespace De.Zenmenia.Socket
             // An empty or null key is never sent to the host.
             if (!string.IsNullOrEmpty(key) && !gefunden)
             {
-                LaPoSocketSpecializedHandler h = new("T001", (List<LaPoSocketField>)null, false, sessionID);
+                LaPoSocketSpecializedHandler h = new("T001", null, false, sessionID);
                 h.WriteLine("80" + key);
                 if (h.ReadLine().Equals("OK"))
                 {

@@ -83,7 +83,7 @@ namespace De.Zenmenia.Socket
         {
             // The batch constructor always reads the layout list, which the host sends without a
             // request.
-            handler = new LaPoSocketSpecializedHandler(programmNummer, (List<LaPoSocketField>)null, false, sessionId, productVersion);
+            handler = new LaPoSocketSpecializedHandler(programmNummer, null, false, sessionId, productVersion);
             saHandler = [];
             for (; ; )
             {
@@ -395,7 +395,7 @@ namespace De.Zenmenia.Socket
         {
             if (resumeID != null)
             {
-                handler = new LaPoSocketSpecializedHandler("*RESUME" + resumeID, (List<LaPoSocketField>)null, false, null);
+                handler = new LaPoSocketSpecializedHandler("*RESUME" + resumeID, null, false, null);
                 handler.Encoding = encoding;
                 resumeID = null;
             }

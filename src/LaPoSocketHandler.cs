@@ -168,7 +168,7 @@ namespace De.Zenmenia.Socket
 							if (feld.InternalDecimalPlaces != 0)
 							{
 								double number = Convert.ToDouble(lineString);
-								double faktor = Math.Pow((double)10, feld.InternalDecimalPlaces);
+								double faktor = Math.Pow(10, feld.InternalDecimalPlaces);
 								number = number / faktor;
 								StringBuilder format = new StringBuilder("#,###.");
 								for (int i = 0; i < feld.InternalDecimalPlaces; i++)

@@ -9,8 +9,7 @@ namespace De.Zenmenia.Socket
         /// </summary>
         public static IPEndPoint LokaleAdresseBestimmen()
         {
-            IPEndPoint? kontaktZuServerDummie = null;
-            return LaPoSocketTools.LokaleAdresseBestimmen(out kontaktZuServerDummie);
+            return LaPoSocketTools.LokaleAdresseBestimmen(out _);
         }
 
         /// <summary>
