@@ -24,7 +24,7 @@ namespace De.Zenmenia.Socket
 				int num = 0;
 				while (buffer.IndexOf('|') == -1)
 				{
-					num = inOut.Read(readBuffer, 0, 1026);
+					num = inOut.Read(readBuffer, 0, readBuffer.Length);
 					if (num == 0)
 						throw new IO.EndOfStreamException();
 					buffer = buffer + Encoding.GetString(readBuffer, 0, num);

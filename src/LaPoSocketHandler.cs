@@ -87,13 +87,13 @@ namespace De.Zenmenia.Socket
 					// SocketException if Client is EOF
 					if (!tcpClient.Client.Poll(-1, SelectMode.SelectRead) || !inOut.DataAvailable)
 						break;
-					num = inOut.Read(readBuffer, 0, 4096);
+					num = inOut.Read(readBuffer, 0, readBuffer.Length);
 					buffer += encoding.GetString(readBuffer, 0, num);
 				}
 				if (buffer.IndexOf(crlf) >= 0)
 				{
 					line = buffer.Substring(0, buffer.IndexOf(crlf));
-					buffer = buffer.Substring(line.Length + 2);
+					buffer = buffer.Substring(line.Length + crlf.Length);
 				}
 				if (this.activateProtocol)
 				{

@@ -157,14 +157,14 @@ namespace De.Zenmenia.Socket
 				int num = 0;
 				while (buffer.IndexOf(crlf) == -1)
 				{
-					num = inOut.Read(readBuffer, 0, 1026);
+					num = inOut.Read(readBuffer, 0, readBuffer.Length);
 					if (num == 0)
 						throw new IO.EndOfStreamException();
 					buffer = buffer + encoding.GetString(readBuffer, 0, num);
 				}
 
 				line = buffer.Substring(0, buffer.IndexOf(crlf));
-				buffer = buffer.Substring(line.Length + 2);
+				buffer = buffer.Substring(line.Length + crlf.Length);
 			}
 			catch (Exception)
 			{
