@@ -351,8 +351,7 @@ namespace De.Zenmenia.Socket
                 }
 
                 // Record type 99 ends the exchange before the connection is closed.
-                h.WriteLine("99");
-                h.Close();
+                h.closeConnection();
             }
 
             return gefunden;
