@@ -70,9 +70,17 @@ public class LoginTests : StandInTest
         Assert.True(credentials.CheckWarrant(id, "SCANNER"));
 
         new LaPoSocketClient().sendByeBye();
-        credentials.ClearCredentials();
 
-        Assert.False(credentials.CheckWarrant(id, "SCANNER"));
+        // T004 gets no answer, so the host may end the session a moment after the client is done.
+        bool stillAllowed = true;
+        for (int tries = 0; stillAllowed && tries < 40; tries++)
+        {
+            if (tries > 0)
+                Thread.Sleep(50);
+            credentials.ClearCredentials();
+            stillAllowed = credentials.CheckWarrant(id, "SCANNER");
+        }
+        Assert.False(stillAllowed);
         credentials.ResetSessionIDs();
     }
 }
