@@ -71,16 +71,7 @@ public class LoginTests : StandInTest
 
         new LaPoSocketClient().sendByeBye();
 
-        // T004 gets no answer, so the host may end the session a moment after the client is done.
-        bool stillAllowed = true;
-        for (int tries = 0; stillAllowed && tries < 40; tries++)
-        {
-            if (tries > 0)
-                Thread.Sleep(50);
-            credentials.ClearCredentials();
-            stillAllowed = credentials.CheckWarrant(id, "SCANNER");
-        }
-        Assert.False(stillAllowed);
+        Assert.False(WarrantOnceTheHostEndedTheSession(id, "SCANNER"));
         credentials.ResetSessionIDs();
     }
 }

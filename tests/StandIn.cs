@@ -23,4 +23,22 @@ public abstract class StandInTest
     }
 
     protected static int Port { get { return host.Port; } }
+
+    /// <summary>
+    /// Asks the host again, with the cache cleared, until it refuses the key or two seconds have
+    /// passed: T004 gets no answer, so the host may end the session a moment after the client is done.
+    /// </summary>
+    protected static bool WarrantOnceTheHostEndedTheSession(string sessionID, string key)
+    {
+        CredentialSingelton credentials = CredentialSingelton.GetInstance();
+        bool allowed = true;
+        for (int tries = 0; allowed && tries < 40; tries++)
+        {
+            if (tries > 0)
+                Thread.Sleep(50);
+            credentials.ClearCredentials();
+            allowed = credentials.CheckWarrant(sessionID, key);
+        }
+        return allowed;
+    }
 }

@@ -15,8 +15,7 @@ public class WarrantAndIdTests : StandInTest
         // With the session ended on the host, only the cache can still answer true.
         new LaPoSocketSpecializedHandler("T004", null, false, id).closeConnection();
         Assert.True(credentials.CheckWarrant(id, "PORTALIC"));
-        credentials.ClearCredentials();
-        Assert.False(credentials.CheckWarrant(id, "PORTALIC"));
+        Assert.False(WarrantOnceTheHostEndedTheSession(id, "PORTALIC"));
         credentials.ResetSessionIDs();
     }
 
